@@ -81,6 +81,10 @@ namespace Transparencyeffect
             /* Start plugin */
             /* Customize UI */
             information_border = new TransparencyeffectInformation();
+            /* Toggle Button: shows the stored setting, a click writes it */
+            _radioBtn = information_border.radioBtn;
+            _radioBtn.IsChecked = Convert.ToInt32(TsDotNetLib.Registry.CheckU(TsDotNetLib.Registry.user_sid, "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Themes\\Personalize", "EnableTransparency")) == 1;
+            _radioBtn.RadioChanged += radioBtn_RadioChanged;
             // The custom UI is handed to the host before its text block is filled in below.
             _host.SetPluginCustomUI(_pluginID, information_border);
 
@@ -115,6 +119,10 @@ namespace Transparencyeffect
             information_border.textblock_transparencyeffect.Inlines.Add(str_first_backward);
 
             #endregion Hyperlink
+
+            /* Watch the registry, so the switch follows a change made elsewhere */
+            txbKeyPath = new string[] { uwp_keypath, win32_keypath };
+            GetRegistryKey();
             // Zero is returned on success. A missing bracket makes this method throw instead.
             return 0;
         }
@@ -134,8 +142,11 @@ namespace Transparencyeffect
         /// </returns>
         public int Release()
         {
-            // Nothing is released here, and the watchers started in GetRegistryKey are not
-            // stopped.
+            // Stops the watchers started in GetRegistryKey.
+            if (keychange_win32 != null)
+                keychange_win32.Stop();
+            if (valuechange_win32 != null)
+                valuechange_win32.Stop();
             return 0;
         }
 
@@ -181,13 +192,15 @@ namespace Transparencyeffect
                     // Transparency effect setting
                     TsDotNetLib.Registry.SetValueUDword(TsDotNetLib.Registry.user_sid, "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Themes\\Personalize", "EnableTransparency", 0);
                 }
-                // If anything above throws, this line is skipped and the loading animation is not
-                // stopped here.
-                _host.StopLoadingAnimation(_pluginID);
             }
             catch (Exception ex)
             {
                 Log.LogWrite(_host.Log, LogType.ERROR, MethodBase.GetCurrentMethod().Name, "An error occurred: " + ex.Message);
+            }
+            finally
+            {
+                // The loading animation stops whether or not the write succeeded.
+                _host.StopLoadingAnimation(_pluginID);
             }
             return;
         }
