@@ -251,8 +251,8 @@ namespace Transparencyeffect
                 
                 // Stopping the earlier watcher first prevents two watchers from running for the
                 // same key.
-                if (keychange != null)
-                    keychange.Stop();
+                if (keychange_win32 != null)
+                    keychange_win32.Stop();
                 // With an empty HKEY_CURRENT_USER the paths are left without a SID prefix.
                 if (Microsoft.Win32.Registry.CurrentUser.SubKeyCount == 0)
                     return;
@@ -273,6 +273,7 @@ namespace Transparencyeffect
                         {
                             txbKeyPath[j] = subKeyes[i] + "\\\\" + txbKeyPath[j];
                         }
+                        registryKey.Close();
                         break;
                     }
                 }
